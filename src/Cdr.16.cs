@@ -1,0 +1,6 @@
+namespace BriveVo
+{
+    internal static partial class Cdr
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+
+namespace BriveVo
+{
+    internal sealed partial class SangriaCorte : Ferramenta
+    {
+    }
+}
