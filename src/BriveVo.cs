@@ -135,7 +135,7 @@ namespace BriveVo
         /// <summary>
         /// Unlike Aviso, this text is not passed through Idioma.T.
         /// </summary>
-        public static void Status(string t, string cor, bool fixo)
+        public static void Status(string t, string cor, bool fixo = false)
         {
             if (Atual != null) Atual.MostrarStatus(t, cor, fixo);
             if (Espelho != null) { try { Espelho(t, cor); } catch { } }

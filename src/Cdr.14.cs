@@ -53,7 +53,7 @@ namespace BriveVo
         }
         // Grava o .svg da seleção/página — para virar sticker (arrastar do navegador pra mesa).
         // Escala: se escalaFixa>0 usa ela (px do SVG por unidade do documento); senão enquadra o lado maior em "lado" mm.
-        public static bool SvgDaSelecao(List<object> sel, string arq, double lado, string cor, double escalaFixa = 0.0)
+        public static bool SvgDaSelecao(List<object> sel, string arq, double lado, string cor = null, double escalaFixa = 0.0)
         {
             double x0, y0, x1, y1;
             var ps = Caminhos(sel, cor, out x0, out y0, out x1, out y1);

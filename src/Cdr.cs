@@ -4,7 +4,6 @@ using System.Reflection;
 
 namespace BriveVo {
     static partial class Cdr {
-        public static object App;
         public static object Prop(object o, string nome, params object[] args) {
             return o.GetType().InvokeMember(nome, BindingFlags.GetProperty, null, o, args);
         }
@@ -17,7 +16,7 @@ namespace BriveVo {
         /// <summary>
         /// Yields null instead of throwing when App is unset or the host call fails.
         /// </summary>
-        public static object Doc { get { try { dynamic app = App; return app.ActiveDocument; } catch { return null; } } }
+        public static dynamic Doc { get { try { dynamic app = App; return app.ActiveDocument; } catch { return null; } } }
         public static bool TemDoc
         {
             get
@@ -31,9 +30,9 @@ namespace BriveVo {
         /// <summary>
         /// Raises AvisoException so callers can show the warning to the user.
         /// </summary>
-        public static object ExigirDoc() { dynamic d = Doc; if (d == null) throw new AvisoException("Abra um documento no CorelDRAW primeiro."); return d; }
-        public static List<object> Selecao() {
-            var lis = new List<object>(); if (!TemDoc) return lis;
+        public static dynamic ExigirDoc() { dynamic d = Doc; if (d == null) throw new AvisoException("Abra um documento no CorelDRAW primeiro."); return d; }
+        public static List<dynamic> Selecao() {
+            var lis = new List<dynamic>(); if (!TemDoc) return lis;
             // The document check comes first so that an empty list is returned when no document is
             // open.
             dynamic sel = ((dynamic)App).ActiveSelectionRange; foreach (var s in sel) lis.Add(s);

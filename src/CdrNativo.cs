@@ -19,9 +19,8 @@ namespace BriveVo
         }
 
         /// <summary>Fixa unidade e ponto de referencia do documento ativo e restaura-os no fim.</summary>
-        public sealed class Mm : IDisposable
+        public sealed partial class Mm : IDisposable
         {
-            private readonly dynamic d; private readonly int u, r;
             public Mm()
             {
                 d = ExigirDoc();

@@ -46,7 +46,7 @@ namespace BriveVo
             Abrir(titulo, msg, null, "Entendi", icone, false, null, null, true);
         }
 
-        public static bool Confirmar(string titulo, string msg, string ok, string icone, bool perigo)
+        public static bool Confirmar(string titulo, string msg, string ok, string icone, bool perigo = false)
         {
             return Abrir(titulo, msg, null, ok, icone, perigo, null, null);
         }

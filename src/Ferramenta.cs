@@ -40,7 +40,7 @@ namespace BriveVo
         /// </summary>
         protected void DefinirSub(string t) { if (Painel.Atual != null) Painel.Atual.DefinirSub(t); }
 
-        protected double Num(string nome, double padrao)
+        protected double Num(string nome, double padrao = 0)
         {
             return Ui.Num((string)El(nome).Text, padrao);
         }

@@ -33,7 +33,7 @@ foreach(var se in secoes){if(se.Itens.Count==0&&string.IsNullOrEmpty(se.Titulo))
    +"</Border><ControlTemplate.Triggers><Trigger Property='IsMouseOver' Value='True'><Setter TargetName='b' Property='BorderBrush' Value='{DynamicResource CorLaranja}'/></Trigger></ControlTemplate.Triggers></ControlTemplate></Button.Template></Button>");
  }sb.Append(Quadrado?"</WrapPanel>":"</UniformGrid>");}
  if(n==0)sb.Append("<TextBlock Text='"+Ui.Esc(vazio)+"' Foreground='{DynamicResource CorSuave}' FontSize='12.5' Margin='0,6'/>");
- sb.Append("</StackPanel>");var p=Ui.Parse(sb.ToString());
+ sb.Append("</StackPanel>");object p=Ui.Parse(sb.ToString());
  // Two clicks on the same item key within 600 ms count as a double click. The state lives in
  // fields, so it carries over between Montar calls. Clearing ultimo makes a third quick click
  // start a new single click.

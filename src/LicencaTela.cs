@@ -114,7 +114,7 @@ namespace BriveVo
             var info = Licenca.Atual;
             bool logado = ContaFerramenta.Wix != null && ContaFerramenta.Wix.TemSessaoSalva;
 
-            var raiz = Ui.Parse("<StackPanel xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>"
+            object raiz = Ui.Parse("<StackPanel xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>"
                 + Xaml(info, Licenca.Liberado, logado) + "</StackPanel>");
 
             // The plans page opens through the shell, which hands the link to the default browser.

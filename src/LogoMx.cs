@@ -4,8 +4,8 @@ namespace BriveVo
 {
     internal sealed partial class LogoMx : Ferramenta
     {
-        private object janela;
-        private object conteudo;
+        private dynamic janela;
+        private dynamic conteudo;
         private List<string> recentes;
         private bool limpandoBusca;
 

@@ -6,7 +6,7 @@ namespace BriveVo
 {
     internal sealed partial class MockupFit : Ferramenta
     {
-        private List<dynamic> plasticos;
+        private List<dynamic> plasticos = new List<dynamic>();
         private void Plasticos()
         {
             plasticos.Clear();

@@ -1,4 +1,3 @@
-using MockupGeo;
 using System.Collections.Generic;
 using System.Windows;
 
@@ -11,7 +10,6 @@ namespace BriveVo
         string infoOrig = "";
         string infoDest = "";
 
-        List<object> plasticos = new List<object>();
 
         /// <summary>
         /// Abre a escolha de cor a partir de uma cópia da cor atual do plástico,

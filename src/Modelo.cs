@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace BriveVo {
     internal sealed class Folha { public int Obj; public string Papel = "a"; public bool Desenha = true; public bool Tracejado; public bool Sangria; public int[] Fill, Line; public List<double[]> Subs = new List<double[]>(); }
-    internal sealed class Objeto { public int I; public double X0, Y0, W, H; public int NCorte, NGuia, NArte; public object Shape; public string Papeis = ""; public List<Folha> Folhas = new List<Folha>(); }
+    internal sealed class Objeto { public int I; public double X0, Y0, W, H; public int NCorte, NGuia, NArte; public dynamic Shape; public string Papeis = ""; public List<Folha> Folhas = new List<Folha>(); }
     /// <summary>
     /// TemCorte is true only when NCorte is positive. Qtd defaults to one copy and Incluir to true.
     /// </summary>

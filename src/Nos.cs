@@ -48,7 +48,7 @@ namespace BriveVo
                     // Nodes whose IsEnding cannot be read count as not being ends. Exactly two
                     // selected ends are joined directly; any other selection falls through to the
                     // automatic join of the whole curve.
-                    var pontas = NosSelecionados(lista[0])
+                    var pontas = NosSelecionados((object)lista[0])
                         .Where(n => { try { return (bool)n.IsEnding; } catch { return false; } })
                         .ToList();
                     if (pontas.Count == 2)

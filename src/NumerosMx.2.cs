@@ -30,7 +30,7 @@ namespace BriveVo {
 
             janela.Show();
             // Value 1 is Minimized; restore to Normal before activating.
-            try { object estado = janela.WindowState; if (Convert.ToInt32(estado) == 1) janela.WindowState = Enum.ToObject(estado.GetType(), 0); } catch { }
+            try { object estado = janela.WindowState; if (Convert.ToInt32(estado) == 1) janela.WindowState = (dynamic)Enum.ToObject(estado.GetType(), 0); } catch { }
             janela.Activate();
         }
     }

@@ -9,19 +9,9 @@ namespace BriveVo
 {
     // Trocar Números: estilos de algarismos organizados em coleções (subpastas de "Numeros")
     // e, dentro delas, os estilos. Um estilo é a pasta com os dez arquivos 0.svg a 9.svg.
-    sealed class NumerosMx : Ferramenta
+    sealed partial class NumerosMx : Ferramenta
     {
-        const string ColecaoInicial = "Racing";
-
         string colecao;                      // coleção aberta no momento
-        readonly Grade grade = new Grade();  // miniaturas dos dígitos do estilo
-        string estilo;                       // chave do estilo dos dígitos aberto, "" quando sem mostrar
-        string sub;                          // subcoleção aberta, "" quando não há
-
-        // Trocas feitas com o estilo aberto; são limpas quando o estilo muda.
-        readonly Dictionary<string, KeyValuePair<string, string>> troca =
-            new Dictionary<string, KeyValuePair<string, string>>(StringComparer.Ordinal);
-        readonly Dictionary<string, string> atualOrig = new Dictionary<string, string>(StringComparer.Ordinal);
 
         // Desenha as coleções (chips), as subcoleções e as miniaturas dos dígitos.
         void Desenhar()

@@ -11,7 +11,7 @@ namespace BriveVo {
    var x=new System.Text.StringBuilder("<WrapPanel xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>");
    // The "cor"+i ids must match those wired below.
    for(int i=0;i<ls.Count;i++){string o; bool dx=atualOrig.TryGetValue(ls[i],out o); x.Append("<Border Margin='0,0,8,8'>"+Xb.Cor("cor"+i,ls[i],30,dx?"Trocada (original "+o+"). Clique para escolher outra":"Clique para trocar esta cor (paleta do CorelDRAW)",dx)+"</Border>");}
-   x.Append("</WrapPanel>"); var u=Ui.Parse(x.ToString());
+   x.Append("</WrapPanel>"); object u=Ui.Parse(x.ToString());
    // Copying into c gives each handler its own color, since a lambda capturing i would see its
    // final value.
    for(int i=0;i<ls.Count;i++){var c=ls[i]; Ui.Clique(u,"cor"+i,()=>TrocarNaSelecao(c));}

@@ -3,9 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
-using CorelDRAW;
-using CorelDRAW.Advanced;
-using BriveVo.Nucleo;
 
 namespace BriveVo
 {
@@ -15,11 +12,9 @@ namespace BriveVo
         private const string Cinza = "#9D9D9C";
         private const string CinzaCmyk = "0,0,0,50";
 
-        private object janela, conteudo;
-        private string colecao;
+        private dynamic janela, conteudo;
         private int ultimoId;
         private bool ligado;
-        private string estilo;
 
         public override string Titulo { get { return "Números MX"; } }
         protected override string Corpo

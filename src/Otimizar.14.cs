@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
-using Sobras;
-using static Encaixe;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
@@ -13,18 +11,8 @@ using Size = System.Windows.Size;
 namespace BriveVo
 {
     // ==================== A ABA "OTIMIZAR" ====================
-    internal sealed class Otimizar : Ferramenta
+    internal sealed partial class Otimizar : Ferramenta
     {
-        Resultado res;                      // último resultado
-        bool rodando, logAberto;
-        int miniSeq = 0; // +1 a cada geração
-        const int BaseMini = 2000000;        // distante de qualquer id de objeto real do desenho
-        bool calculandoMini;
-
-        Dictionary<int, List<Sobras.Colocacao>> sobras;   // obj.I -> colocações planas da peça
-        bool calculandoSobras;
-        List<Peca> pecas;
-
         async void MinisDaSelecao()
         {
             // This is async void and yields at each await, so a second click while a run is

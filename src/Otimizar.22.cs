@@ -102,7 +102,7 @@ namespace BriveVo {
                     // Área que as cartelas ocupam, para poder ajustar a vista depois.
                     try {
                         foreach (var iC in new[] { cI, cG, cK, cM }) {
-                            if (iC != null) foreach (var sh in (System.Collections.IEnumerable)iC.Shapes) {
+                            if (iC != null) foreach (dynamic sh in (System.Collections.IEnumerable)iC.Shapes) {
                                 double sx = (double)sh.LeftX;
                                 // Shapes starting more than 30 left of x1 belong to earlier
                                 // content and are left out of the extent.

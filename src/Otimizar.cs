@@ -93,6 +93,8 @@ namespace BriveVo
                           "<Grid>" + Xb.Bt("btParar", "Parar", "sec", "parar", null, true).Replace("<Button ", "<Button Visibility='Collapsed' ") +
                               Xb.Bt("btNova", "Nova seleção", "sec", "atualizar", "Começar outra cartela com as peças selecionadas agora no CorelDRAW", true) + "</Grid>",
                           Xb.Bt("btAplicar", "Aplicar", "pri", "aplicar", null, false) }) +
+                Xb.Linha(8, new[] { Xb.Bt("btSalvar", "Salvar", "sec", "salvar", "Guardar este encaixe em Encaixes salvos", false),
+                          Xb.Bt("btSalvos", "Encaixes salvos", "sec", "pasta", null, true) }) +
                 "</StackPanel></Border>" +
                 "<Grid Name='zona' Background='{DynamicResource CorCampo}' ClipToBounds='True' Cursor='Hand' " +
                 "ToolTip='Roda do mouse: zoom · arrastar: mover · duplo clique: ver tudo'><ContentControl Name='desenho' Focusable='False' Margin='24' RenderTransformOrigin='0,0'>" +
@@ -232,7 +234,7 @@ namespace BriveVo
         int cartela;
         CancellationTokenSource cts;
         bool rodando;
-        object paginaPecas, corCorte, corFundo, corCorteRef, corGuiaRef, conteudo, janela;
+        object paginaPecas, corCorte, corFundo, corCorteRef, corGuiaRef; dynamic conteudo, janela;
         bool encAberto, pecAberto, logAberto;
         string memArq;
         double zx = 1, zy = 1;

@@ -57,9 +57,9 @@ namespace BriveVo
                     // The main window becomes the owner so CenterOwner has a window to centre on;
                     // if any step fails, the window is centred on screen instead.
                     ownProp.SetValue(wh, new IntPtr(Convert.ToInt64(Cdr.App.AppWindow.Handle)), null);
-                    p.jan.WindowStartupLocation = Enum.ToObject(((object)p.jan.WindowStartupLocation).GetType(), 2); // CenterOwner
+                    p.jan.WindowStartupLocation = (dynamic)Enum.ToObject(((object)p.jan.WindowStartupLocation).GetType(), 2); // CenterOwner
                 }
-                catch { try { p.jan.WindowStartupLocation = Enum.ToObject(((object)p.jan.WindowStartupLocation).GetType(), 1); } catch { } } // CenterScreen fallback
+                catch { try { p.jan.WindowStartupLocation = (dynamic)Enum.ToObject(((object)p.jan.WindowStartupLocation).GetType(), 1); } catch { } } // CenterScreen fallback
                 // ShowActivated is false in the markup, so showing the window does not take focus
                 // from the main window.
                 p.jan.Show();
@@ -104,7 +104,7 @@ namespace BriveVo
                 dynamic disp = dp.GetProperty("CurrentDispatcher").GetValue(null, null);
                 // The empty action at Background priority returns only after pending layout and
                 // render work has run, so the window repaints.
-                disp.Invoke(Enum.ToObject(pr, 4 /* Background */), (Delegate)new Action(() => { }));
+                disp.Invoke((dynamic)Enum.ToObject(pr, 4 /* Background */), (Delegate)new Action(() => { }));
             }
             catch { }
         }

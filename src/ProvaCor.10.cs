@@ -53,7 +53,7 @@ namespace BriveVo
             "Outras",
         };
 
-        readonly List<Pal> paletas = new List<Pal>();
+        List<Pal> paletas = new List<Pal>();
 
         sealed class Pal
         {

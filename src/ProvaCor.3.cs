@@ -7,7 +7,6 @@ using System.Windows.Controls;
 namespace BriveVo {
     sealed partial class ProvaCor : Ferramenta {
 
-        List<Pal> paletas;
 
         // lista de paletas abertas
         void Listar() {

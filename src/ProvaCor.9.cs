@@ -2,7 +2,6 @@ using System;
 using System.Drawing.Drawing2D;
 using System.Windows;
 using WF = System.Windows.Forms;
-using VAIcad = Autodesk.AutoCAD.Interop;
 
 namespace BriveVo {
   /// <summary>Página de prova de cor.</summary>

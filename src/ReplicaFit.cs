@@ -12,8 +12,6 @@ namespace BriveVo
         string imgOrig, imgDest;
         int variacao;              // qual das réplicas possíveis está na prévia
         int variacoes;             // quantas réplicas possíveis existem no total
-        List<int> orig, dest;      // ids das seleções marcadas
-        string infoOrig, infoDest;
 
         public override string Titulo { get { return "Replica fit"; } }
 
@@ -112,7 +110,7 @@ namespace BriveVo
                 // among its panel's children; any other layout throws and the label stays as it
                 // was.
                 if (cont != null && cont.GetType().Name == "TextBlock") { cont.Text = texto; return; }
-                foreach (var x in (System.Collections.IEnumerable)cont.Children)
+                foreach (dynamic x in (System.Collections.IEnumerable)cont.Children)
                     if (x != null && x.GetType().Name == "TextBlock") { x.Text = texto; return; }
             }
             catch { }

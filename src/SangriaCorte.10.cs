@@ -6,10 +6,8 @@ namespace BriveVo
     /// <summary>
     /// Equipamentos do BriveVo: Linha de Corte e Sangria.
     /// </summary>
-    internal sealed class SangriaCorte : Ferramenta
+    internal sealed partial class SangriaCorte : Ferramenta
     {
-        internal const string NomeCorte = "Linha de Corte";
-        internal const string NomeSangria = "Sangria";
 
         // ---------------------------------------------------------------
         // SELEÇÃO

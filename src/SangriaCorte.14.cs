@@ -3,11 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Windows;
-using GBox3D;
-using GBox3D.Core;
-using GBox3D.Graphics.Panel;
-using GBox3D.Runtime;
-using GBox3D.Runtime.Interaction;
 using Point = System.Windows.Point;
 
 namespace BriveVo

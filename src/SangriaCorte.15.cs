@@ -8,7 +8,7 @@ namespace BriveVo
     /// AddToPowerClip (com e sem o segundo argumento) e confere se a sangria ficou
     /// com conteúdo no PowerClip.
     /// </summary>
-    internal sealed class SangriaCorte : Ferramenta
+    internal sealed partial class SangriaCorte : Ferramenta
     {
         /// <summary>
         /// Returns false on any failure instead of throwing.

@@ -1,7 +1,4 @@
 using System;
-using CorelDRAW;
-using Font = CorelDRAW.Font;
-using Shape = CorelDRAW.Shape;
 namespace BriveVo{
 internal sealed partial class SangriaCorte:Ferramenta{
 internal static object SemPC(object s){

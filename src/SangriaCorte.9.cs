@@ -10,7 +10,6 @@ using RR = System.Windows.Shapes;
 using WF = System.Windows.Forms;
 using SD = System.Drawing;
 using C = BriveVo.Cdr;
-using S = BriveVo.Cfg;
 
 namespace BriveVo
 {

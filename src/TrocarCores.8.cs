@@ -1,14 +1,7 @@
-using OfficeOpenXml;
-using OfficeOpenXml.Drawing;
-using BriveVo.Common;
-using BriveVo.Common.CustomForms;
-using BriveVo.Common.Enums;
-using BriveVo.Common.Exceptions;
 using System;
 using System.Drawing.Imaging;
 using System.IO.Compression;
 using System.Windows.Forms;
-using static BriveVo.Engines.XlsxAjustes;
 
 namespace BriveVo
 {

@@ -33,8 +33,8 @@ namespace BriveVo
     <StackPanel><TextBlock Text='NOVA COR' Style='{DynamicResource Rotulo}'/><Border Name='swNova' Height='34' CornerRadius='7' Margin='0,8,0,8' Background='{DynamicResource CorBotao}'/><TextBlock Name='txNova' Text='Clique para escolher' FontSize='11' FontWeight='Medium' TextTrimming='CharacterEllipsis' TextWrapping='NoWrap'/></StackPanel>
   </Button>
 </Grid>" +
-            Xb.Linha(14, Xb.Bt("btPermutar", "Inverter", "sec", tip: "Abre a paleta: a cor atual vira a escolhida e a escolhida (se já estiver no arquivo) vira a atual")) +
-            Xb.Linha(8, Xb.Bt("btAtualizar", "Ler cores de novo", "sec", tip: "Use quando você alterou cores direto no CorelDRAW: a lista não percebe sozinha mudança de cor sem mudar a seleção")) +
+            Xb.Linha(14, Xb.Bt("btPermutar", "Inverter", "sec", dica: "Abre a paleta: a cor atual vira a escolhida e a escolhida (se já estiver no arquivo) vira a atual")) +
+            Xb.Linha(8, Xb.Bt("btAtualizar", "Ler cores de novo", "sec", dica: "Use quando você alterou cores direto no CorelDRAW: a lista não percebe sozinha mudança de cor sem mudar a seleção")) +
             Xb.Info("Clique numa cor da lista e depois em NOVA COR: escolheu na paleta, já troca. Ctrl+Z desfaz. A linha de corte e as linhas guia ficam de fora.");
 
         protected override void Ligar()

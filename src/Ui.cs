@@ -20,7 +20,7 @@ namespace BriveVo {
         /// <summary>
         /// Interpreta um trecho XAML (ja traduzido) e devolve o objeto raiz.
         /// </summary>
-        public static object Parse(string xaml) {
+        public static dynamic Parse(string xaml) {
             // Translation runs before parsing, so translated text must still be valid XAML.
             return System.Windows.Markup.XamlReader.Parse(Idioma.Traduzir(xaml));
         }
@@ -29,7 +29,7 @@ namespace BriveVo {
         /// Acha um elemento, pelo nome, dentro do XAML interpretado (FindName so
         /// funciona dentro de uma janela registrada no nome; LogicalTreeHelper funciona sempre).
         /// </summary>
-        public static object Achar(object raiz, string nome) {
+        public static dynamic Achar(object raiz, string nome) {
             DependencyObject alvo = LogicalTreeHelper.FindLogicalNode((DependencyObject)raiz, nome);
             if (alvo == null) Log.Info("Ui: elemento nao encontrado: " + nome);
             return alvo;
@@ -109,7 +109,7 @@ namespace BriveVo {
         /* ------------------------------------------------------------------ *
          * So para trechos pequenos montados no codigo (cor solida, ponto).
          * ------------------------------------------------------------------ */
-        public static object Pincel(string cor) {
+        public static dynamic Pincel(string cor) {
             return Parse("<SolidColorBrush " + NS + " Color='" + cor + "'/>");
         }
 
@@ -124,7 +124,7 @@ namespace BriveVo {
         public static string N(double v) { return v.ToString(CultureInfo.InvariantCulture); }
         // double.Parse(t) rebenta com FormatException em campo de texto parcial
         // ("" ao limpar, "-" a meio caminho, "12,5" num pt-BR): parse defensivo com cultura invariante.
-        public static double Num(string t, double padrao) {
+        public static double Num(string t, double padrao = 0) {
             double v;
             // The comma becomes a dot, so "12,5" gives 12.5. "1.234,5" becomes "1.234.5", which
             // fails and returns padrao.

@@ -258,7 +258,7 @@ namespace BriveVo
         }
 
         // Campo de medida: caixa EDITÁVEL com os passos -/+.
-        public static string Campo(string nome, string valor, string unidade = null,
+        public static string Campo(string nome, string valor = "", string unidade = null,
             double passo = 0, double min = double.NaN, string dica = null)
         {
             // Right padding keeps typed text clear of the overlays: 62 px with step buttons, 34 px
@@ -308,7 +308,7 @@ namespace BriveVo
         }
 
         // Seletor segmentado (Material 3): RadioButtons no Style Seg dentro de borda pill
-        public static string Seletor(string grupo, string[] nomes, string[] textos, int sel, double alto = 32)
+        public static string Seletor(string grupo, string[] nomes, string[] textos, int sel = 0, double alto = 32)
         {
             // A UniformGrid with one row gives every option the same width, and each option is 4
             // px shorter than the pill. textos needs at least as many entries as nomes. A sel

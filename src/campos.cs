@@ -6,7 +6,6 @@ using System.Windows;
 using Microsoft.Win32;
 using BriveVo.K;
 using System.Runtime.InteropServices;
-using static BriveVo.App;
 using static BriveVo.K.cdrAlignDistributeH;
 using static BriveVo.K.cdrAlignDistributeV;
 using static BriveVo.K.cdrAlignShapesTo;

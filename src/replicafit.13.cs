@@ -12,11 +12,6 @@ namespace BriveVo
     {
         // controle "desfazer criação": guarda o que foi criado para a próxima chamada da ferramenta
         // poder apagar
-        private bool temPrevia;
-        private System.Collections.Generic.List<int> prevIds;
-
-        private System.Collections.Generic.List<int> prevBases;
-        private string prevPar;
         private void Confirmar() { temPrevia = false; prevIds.Clear(); prevBases.Clear(); prevPar = ""; }
         private void Desfazer()
         {
