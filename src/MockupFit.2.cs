@@ -42,5 +42,22 @@ namespace BriveVo
             }
             catch { }
         }
+
+        // Sem camada "design": os moldes da seleção (sem filtro de tipo nem de caixa).
+        private static void ColetarMoldesSelecao(dynamic s, System.Collections.Generic.List<dynamic> col)
+        {
+            try
+            {
+                int tipoN = s.Type;
+                if (tipoN == 5) return;
+                if (tipoN == 7 && !Cdr.TemPC(s))
+                {
+                    foreach (dynamic sub in s.Shapes) ColetarMoldesSelecao(sub, col);
+                    return;
+                }
+                if (Cdr.TemPC(s) || Cdr.Fechada(s)) col.Add(s);
+            }
+            catch { }
+        }
     }
 }

@@ -29,5 +29,12 @@ namespace BriveVo
             }
             AplicarTraco(s, trc);
         }
+
+        // Estilo salvo da guia (0 tracejado, 1 pontilhado, 2 cheio).
+        internal static int EstiloGuia()
+        {
+            int e; int.TryParse(Config.Ler("guia_estilo", "0"), out e);
+            return Math.Max(0, Math.Min(2, e));
+        }
     }
 }

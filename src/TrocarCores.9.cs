@@ -30,6 +30,13 @@ namespace BriveVo
                 return info;
             }
 
+            // Cor do preenchimento e do contorno da folha; corte e guia ficam de fora.
+            public void Folha(dynamic f)
+            {
+                try { if ((int)f.Fill.Type == 1) { dynamic c = f.Fill.UniformColor; Info i = Ler(c); if (i.Ok && !i.CorteGuia) Somar(c, i, f, true); } } catch { }
+                try { if ((int)f.Outline.Type == 1) { dynamic c = f.Outline.Color; Info i = Ler(c); if (i.Ok && !i.CorteGuia) Somar(c, i, f, false); } } catch { }
+            }
+
             private void Somar(dynamic src, Info i, dynamic f, bool fill)
             {
                 // Keyed by CMYK only: the same values under another model or ink name merge into
