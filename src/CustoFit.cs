@@ -107,7 +107,7 @@ namespace BriveVo
             if (itens.Count == 0) sb.Append("<Border BorderBrush='{DynamicResource CorLinha}' BorderThickness='1' CornerRadius='10' Padding='12'><TextBlock Text='Nenhum item adicionado ainda.' Foreground='{DynamicResource CorSuave}' FontSize='12.5' HorizontalAlignment='Center'/></Border>");
             for (int i = 0; i < itens.Count; i++) { Item x = itens[i];
                 sb.Append("<Border Style='{DynamicResource Cartao}' Padding='12,8' Margin='0,0,0,6'><Grid><Grid.ColumnDefinitions><ColumnDefinition/><ColumnDefinition Width='Auto'/><ColumnDefinition Width='Auto'/></Grid.ColumnDefinitions><StackPanel><TextBlock Text='" + Ui.Esc(x.Desc) + "' FontWeight='SemiBold' TextTrimming='CharacterEllipsis' TextWrapping='NoWrap'/><TextBlock Text='" + Fmt(x.W, 1) + " × " + Fmt(x.H, 1) + " cm · " + x.Q + "× · " + Fmt(x.Area, 3) + " m²' Foreground='{DynamicResource CorSuave}' FontSize='11'/></StackPanel><TextBlock Grid.Column='1' Text='" + R(x.Total) + "' FontFamily='{DynamicResource Titulo}' FontSize='13' FontWeight='Medium' VerticalAlignment='Center' Margin='8,0'/><Button Name='x" + i + "' Grid.Column='2' Style='{DynamicResource Passo}' Height='28' ToolTip='Remover'>" + Icones.Xaml("lixeira", 15, "{Binding Foreground, RelativeSource={RelativeSource AncestorType=Button}}") + "</Button></Grid></Border>"); }
-            sb.Append("</StackPanel>"); var grid = Ui.Parse(sb.ToString());
+            sb.Append("</StackPanel>"); object grid = Ui.Parse(sb.ToString());
             for (int i = 0; i < itens.Count; i++) { int k = i; Ui.Clique(grid, "x" + k, () => { itens.RemoveAt(k); Lista(); }); }
             El("lista").Content = grid; El("txQtd").Text = itens.Count == 1 ? "1 item" : itens.Count + " itens";
             Totais();
@@ -115,7 +115,7 @@ namespace BriveVo
         void Totais()
         {
             double m2 = itens.Sum(i => i.Area), sub = itens.Sum(i => i.Total);
-            double dp = Math.Min(100, Math.Max(0, N(El("").Text))), txa = Math.Max(0, N(El("tbTaxa").Text));
+            double dp = Math.Min(100, Math.Max(0, N(El("tbDescPct").Text))), txa = Math.Max(0, N(El("tbTaxa").Text));
             double desc = sub * dp / 100.0, total = sub - desc + txa;
             El("txM2").Text = Fmt(m2, 3);
             El("txDesc").Text = R(desc);
@@ -134,7 +134,7 @@ namespace BriveVo
             var sb = new StringBuilder("<StackPanel xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>");
             if (salvas.Count == 0) sb.Append("<TextBlock Text='Nenhum encaixe salvo ainda. Na ferramenta Impressão, encaixe e clique em SALVAR.' Foreground='{DynamicResource CorSuave}' FontSize='11'/>");
             for (int i = 0; i < salvas.Count; i++) sb.Append("<Button Name='o" + i + "' Style='{DynamicResource CartaoBt}' Margin='0,0,0,6'><StackPanel><TextBlock Text='" + Ui.Esc(salvas[i].Key) + "' FontWeight='SemiBold'/><TextBlock Text='" + salvas[i].Value.Count + " cartela(s) · " + string.Join(" + ", salvas[i].Value.Select(c => Fmt(c[0], 1) + " × " + Fmt(c[1], 1) + " cm")) + "' Foreground='{DynamicResource CorSuave}' FontSize='11'/></StackPanel></Button>");
-            sb.Append("</StackPanel>"); var grid = Ui.Parse(sb.ToString());
+            sb.Append("</StackPanel>"); object grid = Ui.Parse(sb.ToString());
             for (int i = 0; i < salvas.Count; i++) { var o = salvas[i];
                 Ui.Clique(grid, "o" + i, () => { double v = N(El("tbV").Text); if (v <= 0) throw new AvisoException("Informe o valor por m² antes."); string desc = ((string)El("tbDesc").Text ?? "").Trim(); if (desc.Length == 0) desc = o.Key; int q = Math.Max(1, (int)Math.Round(N(El("tbQ").Text)));
                     for (int t = 0; t < o.Value.Count; t++) Novo(o.Value.Count > 1 ? desc + " " + (t + 1) : desc, Math.Round(o.Value[t][0] * 10) / 10.0, Math.Round(o.Value[t][1] * 10) / 10.0, q, v);
@@ -144,7 +144,7 @@ namespace BriveVo
         void Copiar()
         {
             if (itens.Count == 0) throw new AvisoException("Adicione itens antes de copiar o orçamento.");
-            double m2 = itens.Sum(i => i.Area), sub = itens.Sum(i => i.Total); double dp = Math.Min(100, Math.Max(0, N(El("").Text))), tx = Math.Max(0, N(El("tbTaxa").Text));
+            double m2 = itens.Sum(i => i.Area), sub = itens.Sum(i => i.Total); double dp = Math.Min(100, Math.Max(0, N(El("tbDescPct").Text))), tx = Math.Max(0, N(El("tbTaxa").Text));
             double desc = sub * dp / 100.0, total = sub - desc + tx;
             var t = new StringBuilder("📋 *Orçamento de Impressão*\n\n");
             foreach (Item i in itens) t.Append("➤ " + i.Desc + ": " + Fmt(i.W, 1) + "x" + Fmt(i.H, 1) + "cm | " + i.Q + " un | " + Fmt(i.Area, 3) + "m² | " + R(i.Total) + "\n");

@@ -120,7 +120,7 @@ namespace BriveVo
                 {"Design e criação","Diseño y creación"},{"Preparar para impressão","Preparar para impresión"},
                 {"Recursos","Recursos"},{"Sua biblioteca","Tu biblioteca"},{"compras no site","compras en el sitio"},
                 {"Trocar cores","Cambiar colores"},{"Vetorize","Vectorizar"},{"Corte/Sangria","Corte/Sangrado"},
-                {"Tanque","Tanque"},{"Impressão","Impresión"},{"Custo Fit","Costo Fit"},{"Prova de cor","Prueba de color"},
+                {"Tanque","Tanque"},{"Impressão","Impresión"},{"Custo Fit","Costo Fit"},{"Replica fit","Réplica fit"},{"Prova de cor","Prueba de color"},
                 {"Moldes","Moldes"},{"Mockups","Mockups"},{"Designs","Diseños"},{"Faixas","Franjas"},
                 {"troca ou permuta as cores do desenho","cambia o intercambia los colores del dibujo"},
                 {"passa a arte de uma peça para o molde vazio","pasa el arte de una pieza al molde vacío"},

@@ -255,6 +255,21 @@ namespace BriveVo
             catch (Exception e) { Log.Erro("memoria gravar", e); }
         }
 
+        // SALVAR: o encaixe vai para Encaixes, onde Encaixes salvos e o Custo fit o listam.
+        private void Salvar()
+        {
+            if (res == null || pecas.Count == 0) throw new AvisoException("Encaixe as peças antes de salvar.");
+            string nome = null;
+            if (!Dialogo.Abrir("Salvar encaixe", "Dê um nome para este encaixe.",
+                Xb.Um(Xb.Rot("Nome", null), "<TextBox Name='dlgFoco'/>"), "Salvar", "salvar", false, null, r =>
+                {
+                    nome = LogoMx.Limpar((string)Ui.Achar(r, "dlgFoco").Text);
+                    if (nome.Length == 0) throw new AvisoException("Dê um nome ao encaixe.");
+                }, false)) return;
+            File.WriteAllText(Path.Combine(Pastas.Encaixes, nome + ".rmx"), Json.Escrever(Serializar(LerOpcoes(), nome)), Encoding.UTF8);
+            Painel.Status("Encaixe " + nome + " salvo em Encaixes salvos.", Estilos.Verde);
+        }
+
         // Mapeia a cartela salva para as peças atuais: tamanho + área.
         private Dictionary<int, int> Mapear(List<Dictionary<string, object>> salvas)
         {

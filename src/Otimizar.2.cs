@@ -26,6 +26,8 @@ namespace BriveVo
             Clique("btParar", () => { if (cts != null) cts.Cancel(); Painel.Status("Finalizando com o melhor encaixe encontrado…", Estilos.Laranja, true); });
             Clique("btNova", NovaSelecao);
             Clique("btAplicar", Aplicar);
+            Clique("btSalvar", Salvar);
+            Clique("btSalvos", () => Painel.Abrir(new EncaixesSalvos(this)));
             // Adding Count before the modulo keeps the index from going negative, because C# %
             // keeps the sign of the left side. With cartela 0 and 3 sheets, (0 + 3 - 1) % 3 = 2,
             // so it wraps to the last sheet.

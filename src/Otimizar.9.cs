@@ -40,9 +40,9 @@ namespace BriveVo
         {
             bool ocupado = e == "rodando";
             El("btEncaixar").IsEnabled = !ocupado; El("btParar").Visibility = ocupado ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed; El("btNova").Visibility = ocupado ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible; El("btParar").IsEnabled = ocupado;
-            El("btAplicar").IsEnabled = !ocupado && res != null; El("btAtualizar").IsEnabled = !ocupado; El("barra").Visibility = ocupado ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            El("btAplicar").IsEnabled = El("btSalvar").IsEnabled = !ocupado && res != null; El("btAtualizar").IsEnabled = !ocupado; El("barra").Visibility = ocupado ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             El("txPecas").Text = pecas.Count == 0 ? "Nenhuma peça" : (pecas.Count + (pecas.Count == 1 ? " peça" : " peças"));
-            try { El("btEncaixar").Text = res != null ? "REFAZER" : "ENCAIXAR"; } catch { }
+            try { El("txBtEnc").Text = res != null ? "REFAZER" : "ENCAIXAR"; } catch { }
             if (!ocupado)
             {
                 Lista(); Alertas();
