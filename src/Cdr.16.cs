@@ -1,6 +1,0 @@
-namespace BriveVo
-{
-    internal static partial class Cdr
-    {
-    }
-}

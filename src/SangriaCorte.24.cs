@@ -1,8 +1,0 @@
-using System.Xml.Serialization;
-
-namespace BriveVo
-{
-    internal sealed partial class SangriaCorte : Ferramenta
-    {
-    }
-}
