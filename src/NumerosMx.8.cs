@@ -113,7 +113,7 @@ namespace BriveVo
                 string attrs = m.Groups[2].Value;
                 Func<string, string, string> sub = (attr, cmykAttr) =>
                 {
-                    var mm = Regex.Match(attrs, @"\b" + attr + @"=""([^""]*)""");
+                    var mm = Regex.Match(attrs, @"(?<![\w-])" + attr + @"=""([^""]*)""");
                     if (!mm.Success) return attrs;
                     // Colours that Norm cannot read, or that have no entry in the map, are left as
                     // written. Only the first occurrence of the attribute is replaced.
