@@ -176,8 +176,8 @@ namespace BriveVo
                         ? 0.0
                         : Math.Min(celula * maximo, celula * AplicarContraste(Media(x, y, celula / 2.0), contraste, brilho));
                     // Thickness is linear in darkness here, unlike the square-root sizing in
-                    // Pontos. A sample below minimo ends the current piece.
-                    if (espessura < minimo)
+                    // Pontos. A sample below minimo, or of no thickness, ends the current piece.
+                    if (espessura <= 0 || espessura < minimo)
                     {
                         // faixa que sumiu (branco demais) quebra o retalho em dois
                         if (faixa != null && faixa.Cima.Count > 1)
