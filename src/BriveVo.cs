@@ -116,7 +116,7 @@ namespace BriveVo
     // ============================================================
     static class Painel
     {
-        public static DockerUI Atual;
+        public static dynamic Atual;
         public static CorelHost Corel;
         public static Action<string, string> Espelho;   // (texto, cor) -> janela espelho
 

@@ -99,8 +99,8 @@ namespace BriveVo
                     {
                         dynamic part = Cdr.Item(partes, i);
                         if ((bool)part.Closed) continue;
-                        abertos.Add(Tuple.Create(part.StartNode, part));
-                        abertos.Add(Tuple.Create(part.EndNode, part));
+                        abertos.Add(Tuple.Create((object)part.StartNode, (object)part));
+                        abertos.Add(Tuple.Create((object)part.EndNode, (object)part));
                     }
                     if (abertos.Count == 0) break;
 

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
+// Cdr.App, Painel e Config são globais: os testes rodam um de cada vez.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 // Objetos de teste com os membros que o código lê do CorelDRAW por dynamic (públicos: o binder
 // do add-in só enxerga membros públicos).
 namespace BriveVo.Tests
