@@ -433,6 +433,8 @@ namespace BriveVo {
                 // The next round sends only the overflow units, with their counts.
                 rest = new List<int>(sobra.Keys); qtd = sobra;
             }
+            // What is still waiting when PARAR or the 40-round cap ends the loop is reported as out.
+            foreach (int i in rest) if (!res.Fora.Contains(i)) res.Fora.Add(i);
             res.Rodadas = rodada; res.Segundos = (DateTime.Now - t0).TotalSeconds;
             Layout(P, res, o);
             if (o.Conferir) Conferir(P, res, o);

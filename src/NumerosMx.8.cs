@@ -131,11 +131,14 @@ namespace BriveVo
                 attrs = sub("fill", "data-cmyk"); attrs = sub("stroke", "data-cmyk-stroke"); attrs = sub("stop-color", null);
                 return "<" + m.Groups[1].Value + attrs + m.Groups[3].Value + ">";
             });
-            // This second pass covers CSS declarations. The map key must appear there literally,
-            // ignoring case, so other spellings of the same colour are not changed.
-            foreach (var par in mapa)
-                s = Regex.Replace(s, @"((?:fill|stroke|stop-color)\s*:\s*)" + Regex.Escape(par.Key), "${1}" + par.Value.Key, RegexOptions.IgnoreCase);
-            return s;
+            // This second pass covers CSS declarations, in one pass: each colour is looked up in the
+            // map once, so swapping two colours does not collapse them. The map key must appear
+            // there literally, ignoring case, so other spellings of the same colour are not changed.
+            if (mapa.Count == 0) return s;
+            var css = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var par in mapa) css[par.Key] = par.Value.Key;
+            return Regex.Replace(s, @"((?:fill|stroke|stop-color)\s*:\s*)(" + string.Join("|", css.Keys.Select(Regex.Escape)) + ")",
+                m => m.Groups[1].Value + css[m.Groups[2].Value], RegexOptions.IgnoreCase);
         }
 
         // ================================================================ substituir estilo pelos 10 dígitos do CorelDRAW

@@ -78,7 +78,8 @@ namespace BriveVo
                     // A null page name counts as empty, so it never matches the prefix.
                     if (((string)((dynamic)app).ActivePage.Name ?? "").StartsWith(Prefixo)) return;
 
-                    LerComCarga(true);
+                    // An automatic read of a new selection: remembered pieces get their nesting back.
+                    LerComCarga(false);
                 }
                 catch { }
             };

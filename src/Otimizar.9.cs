@@ -25,7 +25,8 @@ namespace BriveVo
             if (rodando) return;
             bool novoPedido = false;
             try { novoPedido = Cdr.TemDoc && Cdr.Selecao().Count > 0 && (pecas.Count == 0 || (res == null && Assinatura() != assinatura)); } catch { }
-            if (novoPedido) LerComCarga(true); else Estado("pronto"); Vigiar();
+            // An automatic read: recognised pieces get their remembered nesting back (Recuperar).
+            if (novoPedido) LerComCarga(false); else Estado("pronto"); Vigiar();
         }
         void NovaSelecao()
         {

@@ -11,8 +11,9 @@ namespace BriveVo
     internal sealed partial class ReplicaFit : Ferramenta
     {
         // controle "desfazer criação": guarda o que foi criado para a próxima chamada da ferramenta
-        // poder apagar
-        private void Confirmar() { temPrevia = false; prevIds.Clear(); prevBases.Clear(); prevPar = ""; }
+        // poder apagar. Confirmar esvazia as quatro listas juntas, para o fundo de cada destino
+        // continuar no mesmo índice da sua base.
+        private void Confirmar() { temPrevia = false; prevIds.Clear(); prevBases.Clear(); fundoTipo.Clear(); fundoCor.Clear(); prevPar = ""; }
         private void Desfazer()
         {
             if (!temPrevia) return;

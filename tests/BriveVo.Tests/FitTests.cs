@@ -45,6 +45,39 @@ namespace BriveVo.Tests
             Perto(new double[] { 2, 0, 0, 2, 110, 60 }, t.AfimLocal(2, 2, 8, 8), 0.05);
         }
 
+        // Molde do CorelDRAW com o fundo que Limpar devolve, e o documento onde AcharShape o procura.
+        public class RFundo { public string Cor; public void ApplyNoFill() { Cor = null; } public void ApplyUniformFill(object c) { Cor = (string)c; } }
+        public class RMolde { public int StaticID; public RFundo Fill = new RFundo(); public object PowerClip; }
+        public class RPagina : List<RMolde> { public RMolde FindShape(object n, object t, int id, bool rec) { return Find(m => m.StaticID == id); } }
+        public class RDoc : FDoc { public List<RPagina> Pages = new List<RPagina>(); }
+
+        // O que Fazer anota de cada destino (ReplicaFit.15.cs): a base, o tipo e a cor do fundo de antes.
+        static void Passada(ReplicaFit r, RMolde m, int tipo, string cor)
+        {
+            Func<string, System.Collections.IList> lista = n => (System.Collections.IList)typeof(ReplicaFit).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(r);
+            lista("prevBases").Add(m.StaticID); lista("fundoTipo").Add(tipo); lista("fundoCor").Add(cor);
+            typeof(ReplicaFit).GetField("temPrevia", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(r, true);
+            m.Fill.Cor = "copiado";
+        }
+
+        [Fact]
+        public void Replica_desfazer_depois_de_confirmar_devolve_o_fundo_do_molde_certo()
+        {
+            var r = new ReplicaFit();
+            RMolde vazio = new RMolde { StaticID = 1 }, vermelho = new RMolde { StaticID = 2 };
+            var app = new FApp { ActiveDocument = new RDoc { Pages = { new RPagina { vazio, vermelho } } } };
+            using (new ComApp(app))
+            {
+                Passada(r, vazio, 0, null);
+                typeof(ReplicaFit).GetMethod("Confirmar", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(r, null);
+                Passada(r, vermelho, 1, "vermelho");
+                typeof(ReplicaFit).GetMethod("Desfazer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(r, null);
+            }
+            Assert.Equal("vermelho", vermelho.Fill.Cor);
+            Assert.Equal("copiado", vazio.Fill.Cor);
+            Assert.Equal(new[] { "+Replica fit - desfazer", "-" }, app.ActiveDocument.Grupos);
+        }
+
         [Fact]
         public void Tps_passa_pelos_pares_sem_rigidez_e_vira_afim_com_muita()
         {

@@ -35,6 +35,16 @@ namespace BriveVo.Tests
         }
 
         [Fact]
+        public void RecolorirTexto_troca_duas_cores_entre_si_no_css_e_nos_atributos()
+        {
+            var mapa = new Dictionary<string, KeyValuePair<string, string>> {
+                { "#AA0000", new KeyValuePair<string, string>("#0000AA", null) },
+                { "#0000AA", new KeyValuePair<string, string>("#AA0000", null) } };
+            Assert.Equal("<style>.a{fill:#0000AA}.b{stroke: #AA0000}</style><rect fill=\"#0000AA\"/><circle fill=\"#AA0000\"/>",
+                Priv<string>("RecolorirTexto", "<style>.a{fill:#aa0000}.b{stroke: #0000AA}</style><rect fill=\"#AA0000\"/><circle fill=\"#0000AA\"/>", mapa));
+        }
+
+        [Fact]
         public void Clusters_separa_digitos_por_coluna_sobreposta()
         {
             FakeShape p1 = new FakeShape().Em(0, 0, 10, 10), p2 = new FakeShape().Em(4, 0, 16, 3), p3 = new FakeShape().Em(14, 0, 8, 3),
