@@ -3,7 +3,8 @@
 // Encaixe.Instancia escreve, coloca cada unidade pela caixa já girada, no canto mais à
 // esquerda e depois mais abaixo (bottom-left guloso) entre os ângulos permitidos, e devolve
 // o layout no formato que Encaixe.Rodar lê. Sem dependências; g++ -shared -fPIC.
-// No Windows o add-in leva o rastro_nest.dll próprio (o motor real), que Motor.Carregar procura.
+// No Windows, compilado em rastro_nest.dll (comando no README) e posto ao lado de BriveVo.dll,
+// onde Motor.Carregar o procura.
 #include <algorithm>
 #include <atomic>
 #include <chrono>
@@ -13,6 +14,10 @@
 #include <stdexcept>
 #include <string>
 #include <vector>
+
+#ifndef M_PI   // o MSVC e o MinGW não o definem sem _USE_MATH_DEFINES
+#define M_PI 3.14159265358979323846
+#endif
 
 #ifdef _WIN32
 #define EXPORTA extern "C" __declspec(dllexport)
