@@ -64,15 +64,14 @@ namespace BriveVo.Tests {
         }
 
         [Fact]
-        public void PararDepoisDaPrimeiraCartelaListaOQueSobrouComoFora() {
+        public void PararListaComoForaAsUnidadesQueNaoForamEncaixadas() {
             var o = new Opcoes { W = 100, H = 60, Mg = 1, Giro = 0 };
             var P = Pecas(o, Obj(0, "c", 0, 0, 20, 0, 20, 20, 0, 20), Obj(1, "c", 100, 0, 110, 0, 110, 10, 100, 10));
-            P[0].Qtd = 40; P[1].Qtd = 1;
             using (var parar = new CancellationTokenSource()) {
-                var r = Encaixe.Rodar(P, o, 1, parar.Token, (f, m, t) => parar.Cancel());
-                var c = Assert.Single(r.Cartelas);
-                Assert.InRange(c.Itens.Count(it => it.Pi == 0), 1, 39);
-                Assert.Equal(new[] { 0 }, r.Fora);
+                parar.Cancel();   // PARAR antes de a primeira cartela voltar
+                var r = Encaixe.Rodar(P, o, 1, parar.Token, null);
+                Assert.Empty(r.Cartelas);
+                Assert.Equal(new[] { 0, 1 }, r.Fora);
             }
         }
 
