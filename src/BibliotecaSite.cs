@@ -919,7 +919,9 @@ namespace BriveVo
                 if (arquivos.ContainsKey(it.Id)) return Task.FromResult(arquivos[it.Id]);
                 if (buscando.TryGetValue(it.Id, out var ja)) return ja;
                 erroArquivos.Remove(it.Id);
-                return buscando[it.Id] = BuscarArquivos(it);
+                var t = BuscarArquivos(it);
+                if (!t.IsCompleted) buscando[it.Id] = t;
+                return t;
             }
         }
 

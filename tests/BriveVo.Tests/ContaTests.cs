@@ -133,6 +133,16 @@ namespace BriveVo.Tests
             Assert.Equal(new Dictionary<string, string> { { "code", "a+b c" }, { "state", "s2" }, { "sem", "" } }, q);
         }
 
+        [Fact]
+        public void Biblioteca_busca_de_arquivos_que_falha_na_hora_nao_fica_carregando()
+        {
+            var b = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(BibliotecaSite));
+            var it = new BibliotecaSite.Item { Id = "X1" };
+            Rodar(b, "GarantirArquivos", it);   // sem sessão: falha antes do primeiro await
+            // Se a busca que falhou ficasse em buscando, a seleção mostraria "Carregando" para sempre.
+            Assert.False(((System.Collections.IDictionary)typeof(BibliotecaSite).GetField("buscando", Priv).GetValue(null)).Contains("X1"));
+        }
+
         // ---- catálogo ----
 
         // Sincroniza com o site simulado; devolve o que baixou (relativo à pasta do usuário).
