@@ -389,6 +389,8 @@ namespace BriveVo
             }
             // When nothing downloaded, the old files and this item's record stay untouched.
             if (ok == 0) { Log.Info("catálogo: " + rot + " pulado: nenhum arquivo baixou (ver erros acima)"); return false; }
+            // When only some files downloaded, the old files stay and the new ones join the record.
+            if (ok < pares.Count) { donos[it.Id] = (meus ?? new List<string>()).Union(novos, StringComparer.OrdinalIgnoreCase).ToList(); Log.Info("catálogo: " + rot + " incompleto: " + (pares.Count - ok) + " arquivo(s) não baixaram (ver erros acima)"); return false; }
             // saíram de novo (outro estilo, outra coleção): apaga o que ESTE item deixou por
             // trás — nunca um arquivo que é de outro item
             if (meus != null)

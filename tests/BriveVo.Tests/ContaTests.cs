@@ -193,6 +193,19 @@ namespace BriveVo.Tests
         }
 
         [Fact]
+        public void Sincronizar_item_com_um_arquivo_que_falhou_fica_para_a_proxima_sem_perder_o_antigo()
+        {
+            string itens = "{\"itens\":[{\"id\":\"L1\",\"tipo\":\"logo\",\"nome\":\"A\",\"colecao\":\"c1\",\"versao\":1}]";
+            Func<string, string> dois = id => "{\"arquivos\":[{\"nome\":\"a.svg\",\"url\":\"u1\"},{\"nome\":\"b.svg\",\"url\":\"u2\"}]}";
+            Sinc("logo", itens, dois);
+            File.Delete(Path.Combine(Pastas.Logos, col, "b.svg"));
+            var baixar = CatalogoSite.BaixarTeste;
+            CatalogoSite.BaixarTeste = (u, d) => u == "u2" ? Task.FromException(new IOException("caiu")) : baixar(u, d);
+            CatalogoSite.Sincronizar("logo", null);
+            Assert.Equal(new[] { "Logos/" + col + "/a.svg", "Logos/" + col + "/b.svg" }, Sinc("logo", itens, dois));
+        }
+
+        [Fact]
         public void Sincronizar_nunca_grava_por_cima_de_arquivo_alheio()
         {
             string pasta = Path.Combine(Pastas.Logos, col);
