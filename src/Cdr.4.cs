@@ -45,7 +45,7 @@ namespace BriveVo
 			{
 				// Fallback: confirmation is inferred from a changed hex value, so choosing the
 				// same colour counts as cancel.
-				object antes = Hex(cor);
+				string antes = Hex(cor);
 				cor.UserAssign(0);
 				flag = Hex(cor) != antes;
 			}

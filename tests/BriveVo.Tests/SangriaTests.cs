@@ -46,6 +46,11 @@ namespace BriveVo.Tests
         { Spots.Add(pal + "/" + nome); if (SpotFalha) throw new InvalidOperationException(); return Spot; }
     }
 
+    // Cor sem UserAssignEx: o diálogo antigo (UserAssign) fecha sem mudar nada, como quem cancela.
+    public class CorDialogo : FakeCor { public void UserAssign(int p) { } }
+    public class AppDialogo : FakeApp
+    { public new CorDialogo CreateRGBColor(int r, int g, int b) { return new CorDialogo { Type = 5, RGBRed = r, RGBGreen = g, RGBBlue = b }; } }
+
     public class SangriaTests
     {
         public SangriaTests()
@@ -106,6 +111,12 @@ namespace BriveVo.Tests
                     Lista = { TracoGuia.De(1, 10, 5), TracoGuia.De(2, 1, 3), TracoGuia.De(1, 2, 3), TracoGuia.De(1, 1, 4), TracoGuia.De(0, 7, 7) }
                 };
             Assert.Equal(esperado, Traco(Guia(app, "1", estilo, null)));
+        }
+
+        [Fact]
+        public void Escolher_pelo_dialogo_antigo_cancelado_devolve_nulo()
+        {
+            using (new ComApp(new AppDialogo())) Assert.Null(Cdr.Escolher(FakeCor.Rgb(1, 2, 3)));
         }
 
         [Fact]
