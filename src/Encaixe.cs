@@ -435,7 +435,7 @@ namespace BriveVo {
             }
             // What is still waiting when PARAR or the 40-round cap ends the loop is reported as out.
             foreach (int i in rest) if (!res.Fora.Contains(i)) res.Fora.Add(i);
-            res.Rodadas = rodada; res.Segundos = (DateTime.Now - t0).TotalSeconds;
+            res.Rodadas = Math.Min(rodada, 40); res.Segundos = (DateTime.Now - t0).TotalSeconds;
             Layout(P, res, o);
             if (o.Conferir) Conferir(P, res, o);
             return res;
