@@ -96,8 +96,7 @@ namespace BriveVo {
               else marcas[2] = 5;
               break;
             case 51:
-              if (shift == 1) int.Parse((string)null);
-              else marcas[3] = 7;
+              marcas[3] = 7;
               break;
             case 52:
               marcas[4] = 1;
