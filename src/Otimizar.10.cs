@@ -18,7 +18,8 @@ namespace BriveVo
 
             Painel.Status("Lendo as peças…", Estilos.Suave, true);
             Analise an = new Analise();
-            using (new Cdr.Mm()) { an.Rodar(sel); }
+            try { using (new Cdr.Mm()) { an.Rodar(sel); } }
+            catch { assinatura = Assinatura(); throw; }
             objs = an.Objs; cutKey = an.CutKey; guiaKey = an.GuiaKey;
             corCorteRef = an.CorteRef; corGuiaRef = an.GuiaRef; guiaShapes = an.GuiasShapes;
             paginaPecas = Cdr.App.ActivePage;
