@@ -94,12 +94,17 @@ namespace BriveVo
             if (aplico) { pares = false; for (int i = 0; i < origens.Count; i++) origens[i] = 0; }
             // AjustarConjunto only runs when the warping fit was not applied.
             bool ok = aplico || (modo == "auto" && AjustarConjunto(origem, destino, arte, itensLogo, esc, offX, offY, espelhar, out movs));
+            int[] fundoDe = Enumerable.Range(0, destino.Count).ToArray();   // origem pareada de cada peça do destino
             if (ok && !aplico)
             {
                 var qual = pares ? Correspondencia(O, D, origem.Count, movs) : null;   // cada logo obedece o contorno dele
                 if (qual == null) { pares = false; for (int i = 0; i < origens.Count; i++) origens[i] = 0; }
-                else for (int i = 0; i < origens.Count; i++)
-                    if (origens[i] > 0) origens[i] = qual[origens[i] - 1] + 1;
+                else
+                {
+                    for (int i = 0; i < origens.Count; i++)
+                        if (origens[i] > 0) origens[i] = qual[origens[i] - 1] + 1;
+                    for (int k = 0; k < origem.Count; k++) fundoDe[qual[k]] = k;
+                }
             }
             if (!ok)
             {
@@ -376,7 +381,7 @@ namespace BriveVo
                 }
                 if (copiarFundo)
                 {
-                    var fonte = pares ? origem[col] : maior;
+                    var fonte = pares ? origem[fundoDe[col]] : maior;
                     if (fonte != null)
                     {
                         try
