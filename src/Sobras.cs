@@ -48,10 +48,10 @@ namespace BriveVo
                     if (!igual) { giros[f].Add(g); rmax = Math.Max(rmax, g.R); }
                 }
             }
-            // Distances are capped here because Cabe never needs more than g.R + espaco + 0.75r,
-            // and that is always below this cap. For example, with espaco 3, rmax 40 and r 2, the
-            // cap is 47.
-            double teto = espaco + rmax + 2 * r;
+            // Distances are capped here because Cabe never needs more than (g.R + espaco + 0.75r)
+            // times the chamfer factor, and that is always below this cap. For example, with
+            // espaco 3, rmax 40 and r 2, the cap is about 50.9.
+            double teto = (espaco + rmax + 2 * r) * Math.Sqrt(4 - 2 * Math.Sqrt(2));
             float[] dist = Distancia(occ, nx, ny, r, teto, 0, 0, nx, ny, null);
             // Larger logos are placed first. Logos with no usable rotation are left out, and their
             // count stays zero.
@@ -210,8 +210,9 @@ namespace BriveVo
         {
             double f = espaco + r * 0.75;
             // If the nearest obstacle to the origin lies beyond R plus the clearance, the whole
-            // logo is clear. The extra 0.75r allows for grid rounding.
-            if (D(cx, cy, r, nx, ny, dist) >= g.R + f) return true;
+            // logo is clear. The extra 0.75r allows for grid rounding, and the bound is scaled
+            // because the chamfer distance can exceed the true distance by up to about 8%.
+            if (D(cx, cy, r, nx, ny, dist) >= (g.R + f) * Math.Sqrt(4 - 2 * Math.Sqrt(2))) return true;
             for (int i = 0; i < g.Borda.Length; i += 2)
                 if (D(cx + g.Borda[i], cy + g.Borda[i + 1], r, nx, ny, dist) < f) return false;
             for (int i = 0; i < g.Dentro.Length; i += 2)

@@ -75,6 +75,17 @@ namespace BriveVo.Tests {
             }
         }
 
+        [Fact]
+        public void SobrasNaoPoeOLogoMaisPertoQueOEspacoDeUmObstaculoNaDiagonal() {
+            // Logo redondo de raio 40; o obstáculo fica a 41,5 do primeiro lugar da busca, a 22,5°,
+            // onde a distância de chanfro mais erra para cima.
+            var logo = Enumerable.Range(0, 64).SelectMany(i => new[] { 40 * Math.Cos(i * Math.PI / 32), 40 * Math.Sin(i * Math.PI / 32) }).ToArray();
+            double ox = 40 + 41.5 * Math.Cos(Math.PI / 8), oy = 40 + 41.5 * Math.Sin(Math.PI / 8);
+            var obst = new[] { ox - 0.5, oy - 0.5, ox + 0.5, oy - 0.5, ox + 0.5, oy + 0.5, ox - 0.5, oy + 0.5 };
+            var c = Sobras.Preencher(200, 200, 0, new List<double[]> { obst }, new List<double[]> { logo }, 3, false, false, out _).Single();
+            Assert.True(Math.Sqrt((c.X - ox) * (c.X - ox) + (c.Y - oy) * (c.Y - oy)) >= 42.5);
+        }
+
         [Theory]
         [InlineData(30, false, "margens")]
         [InlineData(2, true, "Nenhuma peça")]
