@@ -488,7 +488,7 @@ namespace BriveVo {
                 if (fecha) {
                     if (Ocultos.Contains(nome)) oculto--;
                     // The root entry is never popped, so surplus closing tags leave it in place.
-                    if (PilhaM.Count > 1) {
+                    if (PilhaM.Count > 1 && !Geo.Contains(nome)) {
                         PilhaM.Pop();
                         PilhaE.Pop();
                     }

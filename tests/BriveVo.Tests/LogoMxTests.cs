@@ -57,6 +57,14 @@ namespace BriveVo.Tests
         }
 
         [Fact]
+        public void Ler_forma_com_tag_de_fechamento_nao_tira_o_grupo_dos_irmaos_seguintes()
+        {
+            var d = Ler("<g transform=\"translate(10,0)\" fill=\"#111111\"><rect width=\"1\" height=\"1\"></rect><rect width=\"1\" height=\"1\"/></g>");
+            Assert.Equal(new double[] { 10, 0 }, Pontos(d.Formas[1]).Take(2));
+            Assert.Equal("#111111", d.Formas[1].Fill);
+        }
+
+        [Fact]
         public void Ler_curvas_relativas_quadraticas_e_arcos_viram_cubicas()
         {
             Assert.Equal("M0,0 C2,2 4,2 6,0 C8,-2 10,-2 12,0", Dados("M0 0 Q3 3 6 0 T12 0"));
