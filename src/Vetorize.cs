@@ -367,13 +367,13 @@ namespace BriveVo
         {
             dynamic app = Painel.Corel.App;
             dynamic c = Cdr.ExigirDoc();
-            // s is mm per image pixel, taken from the width only. With bw = 100 mm and iw = 2000
-            // px it is 0.05 mm.
-            double s = bw / iw;
+            // s is mm per image pixel across and sy is mm per image pixel down. With bw = 100 mm
+            // and iw = 2000 px, s is 0.05 mm.
+            double s = bw / iw, sy = bh / ih;
             double dx = bw + 5;   // o desenho nasce ao lado da imagem de origem
             // Image rows run downward while page y runs upward, so pixel row 0 lands on the top
             // edge, by + bh.
-            Func<double, double> X = px => bx + dx + px * s, Y = py => by + bh - py * s;
+            Func<double, double> X = px => bx + dx + px * s, Y = py => by + bh - py * sy;
             // Optimization ligado enquanto desenha
             bool opt = false;
             // opt is set only if turning Optimization on worked, so the finally block undoes only
