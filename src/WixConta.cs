@@ -714,7 +714,12 @@ namespace BriveVo
                     using (var cliente = aceitar.Result)
                     using (var s = cliente.GetStream())
                     {
-                        var pedido = await LerLinha(s);
+                        var ler = LerLinha(s);
+                        var lido = await Task.WhenAny(ler, Task.Delay(
+                            fim - DateTime.UtcNow > TimeSpan.Zero ? fim - DateTime.UtcNow : TimeSpan.Zero, ct));
+                        ct.ThrowIfCancellationRequested();
+                        if (!ReferenceEquals(lido, ler)) break; // esgotou o limite
+                        var pedido = await ler;
                         var partes = pedido.Split(' ');
                         string alvo = partes.Length > 1 ? partes[1] : "/";
                         // The browser hits this listener twice. The first request gets the bridge

@@ -127,6 +127,20 @@ namespace BriveVo.Tests
         }
 
         [Fact]
+        public async Task Login_com_conexao_ociosa_do_navegador_ainda_acaba_no_limite()
+        {
+            int porta = (int)Rodar(typeof(WixConta), "PortaLivre");
+            var tipo = typeof(WixConta).GetNestedType("RetornoLocal", Priv);
+            using (var retorno = (IDisposable)Activator.CreateInstance(tipo, porta))
+            using (new TcpClient("127.0.0.1", porta))   // aberta e nunca usada, como a pré-conexão do navegador
+            {
+                var espera = (Task)tipo.GetMethod("EsperarAsync").Invoke(retorno, new object[] { TimeSpan.FromSeconds(1), CancellationToken.None, (Func<Dictionary<string, string>, Task>)(q => Task.CompletedTask), null });
+                Assert.Same(espera, await Task.WhenAny(espera, Task.Delay(10000)));
+                await Assert.ThrowsAsync<TimeoutException>(() => espera);
+            }
+        }
+
+        [Fact]
         public void Retorno_do_login_le_a_query_como_o_navegador_manda()
         {
             var q = (Dictionary<string, string>)Rodar(typeof(WixConta).GetNestedType("RetornoLocal", Priv), "Query", "/fim?&code=a%2Bb+c&state=s1&state=s2&=x&sem");
