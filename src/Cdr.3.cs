@@ -38,7 +38,7 @@ namespace BriveVo
             {
                 // The colour is copied into a new RGB colour before conversion, so the colour
                 // passed in is never converted by this method.
-                dynamic cor = ((dynamic)App).CreateRGBColor(0, 0, 0);
+                dynamic cor = App.CreateRGBColor(0, 0, 0);
                 cor.CopyAssign(c);
                 cor.ConvertToRGB();
                 // X2 pads each channel to two uppercase hex digits, so red 255, green 10 and blue

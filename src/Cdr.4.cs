@@ -15,9 +15,8 @@ namespace BriveVo
 			});
 			// "#FF8000" gives 255,128,0; any other length returns null, but six non-hex characters
 			// throw.
-			bool flag = hex.Length != 6;
 			dynamic result;
-			if (flag)
+			if (hex.Length != 6)
 			{
 				result = null;
 			}
@@ -36,10 +35,10 @@ namespace BriveVo
 			{
 				cor.CopyAssign(inicial);
 			}
-			bool flag;
+			bool confirmou;
 			try
 			{
-				flag = cor.UserAssignEx(0);
+				confirmou = cor.UserAssignEx(0);
 			}
 			catch
 			{
@@ -47,19 +46,9 @@ namespace BriveVo
 				// same colour counts as cancel.
 				string antes = Hex(cor);
 				cor.UserAssign(0);
-				flag = Hex(cor) != antes;
+				confirmou = Hex(cor) != antes;
 			}
-			bool flag2 = !flag;
-			dynamic result;
-			if (flag2)
-			{
-				result = null;
-			}
-			else
-			{
-				result = cor;
-			}
-			return result;
+			return confirmou ? cor : null;
 		}
 
 		public static string Nome(dynamic c)

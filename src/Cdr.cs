@@ -16,7 +16,7 @@ namespace BriveVo {
         /// <summary>
         /// Yields null instead of throwing when App is unset or the host call fails.
         /// </summary>
-        public static dynamic Doc { get { try { dynamic app = App; return app.ActiveDocument; } catch { return null; } } }
+        public static dynamic Doc { get { try { return App.ActiveDocument; } catch { return null; } } }
         public static bool TemDoc
         {
             get
@@ -35,7 +35,7 @@ namespace BriveVo {
             var lis = new List<dynamic>(); if (!TemDoc) return lis;
             // The document check comes first so that an empty list is returned when no document is
             // open.
-            dynamic sel = ((dynamic)App).ActiveSelectionRange; foreach (var s in sel) lis.Add(s);
+            dynamic sel = App.ActiveSelectionRange; foreach (var s in sel) lis.Add(s);
             return lis;
         }
         /// <summary>

@@ -36,7 +36,7 @@ namespace BriveVo
             double x = 0, y = 0, w = 0, h = 0;
             using (new Cdr.Mm())
             {
-                dynamic rag = ((dynamic)Cdr.App).CreateShapeRange();
+                dynamic rag = Cdr.App.CreateShapeRange();
                 foreach (var f in sel) rag.Add(f);
                 Cdr.Caixa(rag, out x, out y, out w, out h);
             }

@@ -66,7 +66,7 @@ namespace BriveVo
             using (new Cdr.Mm()) { 
                 // tamanho coerente entre os dígitos: define a altura comum a partir do maior (todos na mesma escala)
                 double maxAltura = 0;
-                foreach (var cl in clusters) { dynamic forma0 = ((dynamic)Cdr.App).CreateShapeRange(); foreach (var s in cl) forma0.Add(s); double x, y, wd, hd; Cdr.Caixa(forma0, out x, out y, out wd, out hd); maxAltura = Math.Max(maxAltura, hd); }
+                foreach (var cl in clusters) { dynamic forma0 = Cdr.App.CreateShapeRange(); foreach (var s in cl) forma0.Add(s); double x, y, wd, hd; Cdr.Caixa(forma0, out x, out y, out wd, out hd); maxAltura = Math.Max(maxAltura, hd); }
                 // Every digit shares one scale so the tallest becomes 100 units high. Example:
                 // tallest 25 tall gives sNorm 4, so a 20-high digit exports at 80. With no
                 // measurable height the scale stays 1 rather than dividing by zero.

@@ -74,9 +74,8 @@ namespace BriveVo
                     if (mudou.Length == 0 || mudou == assinatura) return;
 
                     // numa página de cartela não relê a seleção
-                    var app = Cdr.App;
                     // A null page name counts as empty, so it never matches the prefix.
-                    if (((string)((dynamic)app).ActivePage.Name ?? "").StartsWith(Prefixo)) return;
+                    if (((string)Cdr.App.ActivePage.Name ?? "").StartsWith(Prefixo)) return;
 
                     // An automatic read of a new selection: remembered pieces get their nesting back.
                     LerComCarga(false);
