@@ -1,5 +1,6 @@
 using System;
 using System.Drawing.Imaging;
+using static BriveVo.K.cdrContourDirection;
 
 namespace BriveVo
 {
@@ -12,7 +13,7 @@ namespace BriveVo
             {
                 // The contour is built on a copy.
                 dynamic desenho = shp.Duplicate(0, 0);
-                dynamic inf = desenho.CreateContour(1, mm, 1);
+                dynamic inf = desenho.CreateContour(cdrContourOutside, mm, 1);
                 dynamic subs = inf.Separate();
                 dynamic maior = null;
                 double area = 0;
