@@ -51,7 +51,7 @@ namespace BriveVo.Tests
         public class RPagina : List<RMolde> { public RMolde FindShape(object n, object t, int id, bool rec) { return Find(m => m.StaticID == id); } }
         public class RDoc : FDoc { public List<RPagina> Pages = new List<RPagina>(); }
 
-        // O que Fazer anota de cada destino (ReplicaFit.15.cs): a base, o tipo e a cor do fundo de antes.
+        // O que Fazer anota de cada destino (ReplicaFit.Fazer.cs): a base, o tipo e a cor do fundo de antes.
         static void Passada(ReplicaFit r, RMolde m, int tipo, string cor)
         {
             Func<string, System.Collections.IList> lista = n => (System.Collections.IList)typeof(ReplicaFit).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(r);
