@@ -1,8 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
-using System.Runtime.CompilerServices;
-using Microsoft.CSharp.RuntimeBinder;
-
 namespace BriveVo.K
 {
 	/// <summary>
