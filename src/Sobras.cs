@@ -51,7 +51,7 @@ namespace BriveVo
             // Distances are capped here because Cabe never needs more than (g.R + espaco + 0.75r)
             // times the chamfer factor, and that is always below this cap. For example, with
             // espaco 3, rmax 40 and r 2, the cap is about 50.9.
-            double teto = (espaco + rmax + 2 * r) * Math.Sqrt(4 - 2 * Math.Sqrt(2));
+            double teto = (espaco + rmax + 2 * r) * Chanfro;
             float[] dist = Distancia(occ, nx, ny, r, teto, 0, 0, nx, ny, null);
             // Larger logos are placed first. Logos with no usable rotation are left out, and their
             // count stays zero.
@@ -198,6 +198,9 @@ namespace BriveVo
             }
             return dentro;
         }
+        // The most a chamfer distance with steps r and r·√2 can exceed the true distance by:
+        // √(4 − 2√2) ≈ 1.082.
+        static readonly double Chanfro = Math.Sqrt(4 - 2 * Math.Sqrt(2));
         static double D(double x, double y, double r, int nx, int ny, float[] dist)
         {
             int i = (int)Math.Floor(x / r), j = (int)Math.Floor(y / r);
@@ -212,7 +215,7 @@ namespace BriveVo
             // If the nearest obstacle to the origin lies beyond R plus the clearance, the whole
             // logo is clear. The extra 0.75r allows for grid rounding, and the bound is scaled
             // because the chamfer distance can exceed the true distance by up to about 8%.
-            if (D(cx, cy, r, nx, ny, dist) >= (g.R + f) * Math.Sqrt(4 - 2 * Math.Sqrt(2))) return true;
+            if (D(cx, cy, r, nx, ny, dist) >= (g.R + f) * Chanfro) return true;
             for (int i = 0; i < g.Borda.Length; i += 2)
                 if (D(cx + g.Borda[i], cy + g.Borda[i + 1], r, nx, ny, dist) < f) return false;
             for (int i = 0; i < g.Dentro.Length; i += 2)
